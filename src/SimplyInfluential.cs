@@ -67,8 +67,7 @@ namespace SimplyInfluential
                 float NumberWorkshops = Hero.MainHero.OwnedWorkshops.Count;
                 if (NumberWorkshops > 0f)
                 {
-                    float NewBonusWorkshops = NumberWorkshops * SubModule.InfluencePerWorshop;
-                    NewBonusInfluence += NewBonusWorkshops;
+                    NewBonusInfluence += NumberWorkshops * SubModule.InfluencePerWorshop;
                 }
             }
 
@@ -77,8 +76,7 @@ namespace SimplyInfluential
                 float NumberCaravans = Hero.MainHero.OwnedCaravans.Count;
                 if (NumberCaravans > 0f)
                 {
-                    float NewBonusCaravans = NumberCaravans * SubModule.InfluencePerCaravan;
-                    NewBonusInfluence += NewBonusCaravans;
+                    NewBonusInfluence += NumberCaravans * SubModule.InfluencePerCaravan;
                 }
             }
 
@@ -94,14 +92,12 @@ namespace SimplyInfluential
 
             if (SubModule.InfluencePerCastle > 0f && NumberCastles > 0)
             {
-                float NewBonusCastles = NumberCastles * SubModule.InfluencePerCastle;
-                NewBonusInfluence += NewBonusCastles;
+                NewBonusInfluence += NumberCastles * SubModule.InfluencePerCastle;
             }
 
             if (SubModule.InfluencePerTown > 0f && NumberTowns > 0)
             {
-                float NewBonusTowns = NumberTowns * SubModule.InfluencePerTown;
-                NewBonusInfluence += NewBonusTowns;
+                NewBonusInfluence += NumberTowns * SubModule.InfluencePerTown;
             }
 
             Hero.MainHero.Clan.Influence += NewBonusInfluence;
