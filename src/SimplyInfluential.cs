@@ -82,11 +82,11 @@ namespace SimplyInfluential
 
             int NumberCastles = 0;
             int NumberTowns = 0;
-            foreach (Settlement ClanSettlements in Hero.MainHero.Clan.Settlements)
+            foreach (Settlement ClanSettlement in Hero.MainHero.Clan.Settlements)
             {
-                if (ClanSettlements.IsCastle)
+                if (ClanSettlement.IsCastle)
                     NumberCastles++;
-                if (ClanSettlements.IsTown)
+                if (ClanSettlement.IsTown)
                     NumberTowns++;
             }
 
