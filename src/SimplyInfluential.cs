@@ -209,8 +209,8 @@ namespace SimplyInfluential
             {
                 if (!s.Contains("="))
                     continue;
-                string elementvalue = s.Split('=').First().Trim();
-                if (elementvalue == elementname)
+                string elementkey = s.Split('=').First().Trim();
+                if (elementkey == elementname)
                     return s.Split('=').Last().Trim();
             }
             return "";
