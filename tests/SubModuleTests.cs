@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
@@ -72,7 +73,16 @@ namespace SimplyInfluential.Tests
         [Fact]
         public void LoadTakesInRangeValuesAndIgnoresOthers()
         {
-            Load("InfluencePer10Steward = 0.2\nInfluencePerTown = 5\nInfluencePerCastle = 1");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Load("InfluencePer10Steward = 0.2\nInfluencePerTown = 5\nInfluencePerCastle = 1");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(new[] { 0.1f, 0.1f, 0.2f, 0f, 0f, 1f, 0f }, ReadRates());
         }
 
