@@ -144,7 +144,7 @@ namespace SimplyInfluential
                 string value = GetElementFromList(lines, "InfluencePer10Charm");
                 if (value != "")
                 {
-                    float tmpfloat = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float tmpfloat);
                     if (tmpfloat >= 0.01f && tmpfloat <= 0.50f)
                         InfluencePer10Charm = tmpfloat;
                 }
@@ -152,7 +152,7 @@ namespace SimplyInfluential
                 value = GetElementFromList(lines, "InfluencePer10Leadership");
                 if (value != "")
                 {
-                    float tmpfloat = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float tmpfloat);
                     if (tmpfloat >= 0.01f && tmpfloat <= 0.50f)
                         InfluencePer10Leadership = tmpfloat;
                 }
@@ -160,7 +160,7 @@ namespace SimplyInfluential
                 value = GetElementFromList(lines, "InfluencePer10Steward");
                 if (value != "")
                 {
-                    float tmpfloat = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float tmpfloat);
                     if (tmpfloat >= 0.01f && tmpfloat <= 0.50f)
                         InfluencePer10Steward = tmpfloat;
                 }
@@ -168,7 +168,7 @@ namespace SimplyInfluential
                 value = GetElementFromList(lines, "InfluencePerWorshop");
                 if (value != "")
                 {
-                    float tmpfloat = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float tmpfloat);
                     if (tmpfloat >= 0.1f && tmpfloat <= 1f)
                         InfluencePerWorshop = tmpfloat;
                 }
@@ -176,7 +176,7 @@ namespace SimplyInfluential
                 value = GetElementFromList(lines, "InfluencePerCaravan");
                 if (value != "")
                 {
-                    float tmpfloat = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float tmpfloat);
                     if (tmpfloat >= 0.1f && tmpfloat <= 1f)
                         InfluencePerCaravan = tmpfloat;
                 }
@@ -184,7 +184,7 @@ namespace SimplyInfluential
                 value = GetElementFromList(lines, "InfluencePerCastle");
                 if (value != "")
                 {
-                    float tmpfloat = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float tmpfloat);
                     if (tmpfloat >= 0.1f && tmpfloat <= 1f)
                         InfluencePerCastle = tmpfloat;
                 }
@@ -192,7 +192,7 @@ namespace SimplyInfluential
                 value = GetElementFromList(lines, "InfluencePerTown");
                 if (value != "")
                 {
-                    float tmpfloat = Convert.ToSingle(value, CultureInfo.InvariantCulture);
+                    float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float tmpfloat);
                     if (tmpfloat >= 0.1f && tmpfloat <= 1f)
                         InfluencePerTown = tmpfloat;
                 }

@@ -94,10 +94,10 @@ namespace SimplyInfluential.Tests
         }
 
         [Fact]
-        public void LoadStopsAtValueThatDoesNotParse()
+        public void LoadIgnoresValueThatDoesNotParse()
         {
             Load("InfluencePer10Charm = 0.3\nInfluencePer10Steward = many\nInfluencePerTown = 0.5");
-            Assert.Equal(new[] { 0.3f, 0.1f, 0f, 0f, 0f, 0f, 0f }, ReadRates());
+            Assert.Equal(new[] { 0.3f, 0.1f, 0f, 0f, 0f, 0f, 0.5f }, ReadRates());
         }
 
         [Fact]
